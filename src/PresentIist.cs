@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class PresentIist : MonoBehaviour
+{
+
+    public TMPro.TextMeshProUGUI listText;
+
+    public void ClosePanel()
+    {
+        // Deactivates the whole GameObject, children included; repeat calls change nothing.
+        gameObject.SetActive(false);
+    }
+}
