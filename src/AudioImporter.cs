@@ -255,6 +255,8 @@ public class AudioImporter : MonoBehaviour
         }
 
         List<PlaylistsEntry> newPlaylists = new List<PlaylistsEntry>();
+        // A new data folder has no Playlists folder yet.
+        Directory.CreateDirectory(targetPlaylistsFolder);
 
         foreach (var playlistEntry in importedPlaylists)
         {

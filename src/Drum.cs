@@ -36,14 +36,16 @@ public class Drum : MonoBehaviour
     public Toggle[] drums;
 
     /// <summary>
-    /// Stops only the first AudioSource on the object; other pool sources keep playing.
+    /// Stops every AudioSource in the pool, so no scheduled hit plays after it.
     /// </summary>
     public void StopNow()
     {
-        AudioSource src = GetComponent<AudioSource>();
-        if (src != null)
+        foreach (AudioSource src in sources)
         {
-            src.Stop();
+            if (src != null)
+            {
+                src.Stop();
+            }
         }
     }
 
