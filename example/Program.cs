@@ -89,7 +89,6 @@ public static class Program
         buttonManager.gameObject.SetActive(true);
 
         PresentIist presentList = Build("present-list panel").AddComponent<PresentIist>();
-        presentList.listText = presentList.gameObject.AddComponent<TextMeshProUGUI>();
         presentList.gameObject.SetActive(true);
 
         Engine.RunFrame();
