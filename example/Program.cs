@@ -154,7 +154,7 @@ public static class Program
                     Console.WriteLine($"{dragged.name} is in {dragged.transform.parent.name} at {dragged.transform.GetSiblingIndex()}");
                     break;
                 case "shroud":
-                    dailyGate.shroud.enabled = true;
+                    dailyGate.shroud.enabled = !dailyGate.shroud.enabled;
                     afterFrame = () =>
                     {
                         foreach (Button button in buttonManager.sceneButtons)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -279,14 +280,12 @@ public class AudioImporter : MonoBehaviour
             string playlistContents = File.ReadAllText(importedPlaylistFilePath);
 
             // Update track names inside the playlist to match renamed folders
-            foreach (var oldTrackName in renamedTracks.Keys)
-            {
-                string newTrackName = renamedTracks[oldTrackName];
-                // Only whole quoted names are replaced, so "Song" is rewritten but "Song Remix" is
-                // not touched by the "Song" entry. The keys are the original folder names and the
-                // values are the final, sanitized and de-duplicated names.
-                playlistContents = playlistContents.Replace($"\"{oldTrackName}\"", $"\"{newTrackName}\""); // Ensure JSON format is preserved
-            }
+            // Only whole quoted names are replaced, so "Song" is rewritten but "Song Remix" is
+            // not touched by the "Song" entry. The keys are the original folder names and the
+            // values are the final, sanitized and de-duplicated names. Each name is looked up
+            // once, so a new name that equals another track's old name is not rewritten again.
+            playlistContents = Regex.Replace(playlistContents, @"""((?:[^""\\]|\\.)*)""", match =>
+                renamedTracks.TryGetValue(match.Groups[1].Value, out string newTrackName) ? $"\"{newTrackName}\"" : match.Value); // Ensure JSON format is preserved
 
             // Save renamed playlist
             string newPlaylistFileName = $"playlist-{newPlID}.txt";

@@ -19,7 +19,7 @@ public class ButtonManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Checks every frame, but never turns buttons back on when the shroud goes away.
+    /// Checks every frame, and turns the buttons back on when the shroud goes away.
     /// </summary>
     private void Update()
     {
@@ -33,6 +33,15 @@ public class ButtonManager : MonoBehaviour
 
                 // Hides the button
                 button.gameObject.SetActive(false);
+            }
+        }
+        else
+        {
+            foreach (Button button in sceneButtons)
+            {
+                // Shows the button and its interactivity again once the shroud is gone
+                button.interactable = true;
+                button.gameObject.SetActive(true);
             }
         }
     }

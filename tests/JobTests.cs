@@ -101,6 +101,28 @@ public class JobTests : IDisposable
     }
 
     [Fact]
+    public void ImportPointsEachPlaylistEntryAtItsOwnTrack()
+    {
+        string source = Path.Combine(root, "numbered");
+        string zip = Path.Combine(root, "numbered.zip");
+        string[] names = { "Song A", "Song A 2", "Song A 3", "Song B", "Song B 2", "Song B 3" };
+        foreach (string name in names)
+        {
+            Directory.CreateDirectory(Path.Combine(source, "Tracks Go In Here", name));
+            File.WriteAllText(Path.Combine(source, "Tracks Go In Here", name, "from.txt"), name);
+        }
+        Directory.CreateDirectory(Path.Combine(source, "DO NOT REMOVE - Playlists"));
+        File.WriteAllText(Path.Combine(source, "DO NOT REMOVE - Playlists", "playlists.txt"), "[{\"playlist\":\"Mix\",\"plID\":1,\"time\":\"0\"}]");
+        File.WriteAllText(Path.Combine(source, "DO NOT REMOVE - Playlists", "playlist-1.txt"), "{\"tracks\":[\"" + string.Join("\",\"", names) + "\"]}");
+        ZipFile.CreateFromDirectory(source, zip);
+
+        Run(Data, "import", zip);
+
+        string[] tracks = File.ReadAllText(Path.Combine(Data, "Playlists", "playlist-4.txt")).Split('"').Where((_, i) => i % 2 == 1).Skip(1).ToArray();
+        Assert.Equal(names, tracks.Select(track => File.ReadAllText(Path.Combine(Data, track, "from.txt"))));
+    }
+
+    [Fact]
     public void ImportIntoANewDataFolderCreatesItsPlaylists()
     {
         string fresh = Path.Combine(root, "fresh");
@@ -154,12 +176,11 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void ShroudHidesTheSceneButtons()
+    public void ShroudHidesTheSceneButtonsUntilItIsLifted()
     {
-        string output = Run(Data, "shroud");
+        string[] output = Run(Data, "shroud", "shroud").Split('\n');
 
-        Assert.Contains("tracks button: hidden", output);
-        Assert.Contains("settings button: hidden", output);
+        Assert.Equal(new[] { "tracks button: hidden", "settings button: hidden", "tracks button: shown", "settings button: shown" }, output.Where(line => line.Contains(" button: ")));
     }
 
     [Fact]
