@@ -88,7 +88,7 @@ public static class Program
             button.gameObject.SetActive(true);
         buttonManager.gameObject.SetActive(true);
 
-        PresentIist presentList = Build("present-list panel").AddComponent<PresentIist>();
+        PresentList presentList = Build("present-list panel").AddComponent<PresentList>();
         presentList.gameObject.SetActive(true);
 
         Engine.RunFrame();

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class PresentIist : MonoBehaviour
+public class PresentList : MonoBehaviour
 {
 
     public TMPro.TextMeshProUGUI listText;
