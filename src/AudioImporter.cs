@@ -105,13 +105,13 @@ public class AudioImporter : MonoBehaviour
             Debug.Log("Created temp folder: " + tempImportFolder);
         }
 
-        MoveZipToTempFolder();
+        CopyZipToTempFolder();
     }
 
     /// <summary>
     /// Copies the selected ZIP file to the temp folder, leaving the original in place.
     /// </summary>
-    private void MoveZipToTempFolder()
+    private void CopyZipToTempFolder()
     {
         if (string.IsNullOrEmpty(selectedZipPath) || !File.Exists(selectedZipPath))
         {
@@ -120,16 +120,16 @@ public class AudioImporter : MonoBehaviour
             return;
         }
 
-        string movedZipPath = Path.Combine(tempImportFolder, Path.GetFileName(selectedZipPath));
+        string copiedZipPath = Path.Combine(tempImportFolder, Path.GetFileName(selectedZipPath));
 
         try
         {
             // Overwrite is allowed because the ZIP's file name may already exist in a reused temp
             // folder. The user's original file is left untouched.
-            File.Copy(selectedZipPath, movedZipPath, true);
-            Debug.Log("Moved ZIP to: " + movedZipPath);
+            File.Copy(selectedZipPath, copiedZipPath, true);
+            Debug.Log("Moved ZIP to: " + copiedZipPath);
 
-            ExtractZip(movedZipPath); // Now extract, then delete
+            ExtractZip(copiedZipPath); // Now extract, then delete
         }
         catch (IOException ex)
         {

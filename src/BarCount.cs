@@ -7,19 +7,19 @@ using UnityEngine.UI;
 /// </summary>
 public class BarCount : MonoBehaviour
 {
-    Slider s;
+    Slider slider;
 
     public TextMeshProUGUI barsNumber;
 
     void Start()
     {
-        s = GetComponent<Slider>();
+        slider = GetComponent<Slider>();
     }
 
     public void ShowNumber()
     {
         // Needs Start to have run first, otherwise the slider is still unassigned.
-        barsNumber.text = s.value.ToString() + " bars";
+        barsNumber.text = slider.value.ToString() + " bars";
     }
 
 }
