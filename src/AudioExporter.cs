@@ -21,8 +21,8 @@ public class AudioExporter : MonoBehaviour
     TracksManager tracksManager;
 
     /// <summary>
-    /// The importer side presumably looks for these exact folder names inside the archive, so
-    /// renaming them changes the archive layout.
+    /// The importer looks for these exact folder names inside the archive, so renaming them
+    /// changes the archive layout.
     /// </summary>
     private const string TracksFolderNameInZip = "Tracks Go In Here";
     private const string PlaylistsFolderNameInZip = "DO NOT REMOVE - Playlists";

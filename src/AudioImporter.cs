@@ -165,12 +165,11 @@ public class AudioImporter : MonoBehaviour
     {
         try
         {
-            string extractPath = tempImportFolder;
             // The copied ZIP sits inside the extraction folder itself and is deleted right after
             // extraction, so only the extracted entries are left for validation.
-            ZipFile.ExtractToDirectory(zipFilePath, extractPath);
+            ZipFile.ExtractToDirectory(zipFilePath, tempImportFolder);
 
-            Debug.Log("Extracted ZIP contents to: " + extractPath);
+            Debug.Log("Extracted ZIP contents to: " + tempImportFolder);
             File.Delete(zipFilePath);
             Debug.Log("Deleted original ZIP file after extraction.");
 
@@ -309,7 +308,7 @@ public class AudioImporter : MonoBehaviour
         // Save updated playlists.txt
         string updatedPlaylistsJson = JsonUtility.ToJson(new PlaylistsWrapper { playlists = existingPlaylists });
 
-        // **Manually format JSON like the original file (remove extra object wrapping)**
+        // Manually format JSON like the original file (remove extra object wrapping)
         updatedPlaylistsJson = updatedPlaylistsJson.Substring(13, updatedPlaylistsJson.Length - 14);
 
         // JsonUtility.ToJson yields {"playlists":[...]}, and the prefix {"playlists": is 13
@@ -326,11 +325,9 @@ public class AudioImporter : MonoBehaviour
     private string SanitizeFolderName(string folderName)
     {
         // Replace invalid path characters
-        string sanitizedName = Path.GetInvalidFileNameChars()
+        return Path.GetInvalidFileNameChars()
             .Aggregate(folderName, (current, c) => current.Replace(c.ToString(), "_"))
             .Trim();
-
-        return sanitizedName;
     }
 
      private IEnumerator ProcessTrackFoldersCoroutine(System.Action<Dictionary<string, string>> onComplete)
@@ -420,7 +417,7 @@ public class AudioImporter : MonoBehaviour
             }
             if (importProgressText != null)
             {
-                importProgressText.text = $"Imported {importedTracks.ToString()} of {totalTracks.ToString()}\n{originalName}";
+                importProgressText.text = $"Imported {importedTracks} of {totalTracks}\n{originalName}";
             }
             yield return null; // Wait a frame for the text and bar to update
         }
@@ -432,7 +429,7 @@ public class AudioImporter : MonoBehaviour
         }
         if (importProgressText != null)
         {
-            importProgressText.text = $"Import complete";
+            importProgressText.text = "Import complete";
         }
         yield return null;
 
@@ -547,7 +544,7 @@ public class AudioImporter : MonoBehaviour
                 Directory.Delete(tempImportFolder, true);
                 Debug.Log("Deleted temp import folder: " + tempImportFolder);
 
-                // **Reload the scene after cleanup**
+                // Reload the scene after cleanup
                 SceneManager.LoadScene("tracks");
             }
         }
